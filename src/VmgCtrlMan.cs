@@ -183,8 +183,8 @@ namespace DllVmgCtrlMan
             session = new VmgSession(vmg.Uuid, D_OnResponse, D_OnEvent, D_OnMedia);
             ((VmgSession)session).SetSessionEvent(OnConnected, OnDisConnected);
             ((VmgSession)session).m_nLoginSeqID = ReqObj.m_nSeqID;
-            ((VmgSession)session).Connect(vmg.NetInfo.GetAddress(ADDRESS_TYPE.REMOTE), vmg.NetInfo.GetPort(ADDRESS_TYPE.REMOTE));
             AddSession(session);
+            ((VmgSession)session).Connect(vmg.NetInfo.GetAddress(ADDRESS_TYPE.REMOTE), vmg.NetInfo.GetPort(ADDRESS_TYPE.REMOTE));
         }
 
         /// <summary>
