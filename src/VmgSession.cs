@@ -506,7 +506,7 @@ namespace DllVmgCtrlMan
                     }
 
                     // 화면 변경 명령 모니터웝 단위 갱신
-                    else if ((REQ_TYPE)HeaderPacket.nCommand == REQ_TYPE.RefreshMonitor)
+                    else if ((REQ_TYPE)HeaderPacket.nCommand == REQ_TYPE.RefreshMonitor || (REQ_TYPE)HeaderPacket.nCommand == REQ_TYPE.RefreshWall || (REQ_TYPE)HeaderPacket.nCommand == REQ_TYPE.RefreshWallLayout)
                     {
                         if ((SUB_REQ_TYPE)HeaderPacket.nSubCommand == SUB_REQ_TYPE.MonitorLayoutUpdateEx)
                         {
@@ -547,7 +547,7 @@ namespace DllVmgCtrlMan
                     }
 
                     // 월 화면 이미지 명령
-                    else if ((REQ_TYPE)HeaderPacket.nCommand == REQ_TYPE.ChangeMonitorImage)
+                    else if ((REQ_TYPE)HeaderPacket.nCommand == REQ_TYPE.ChangeMonitorImage || (REQ_TYPE)HeaderPacket.nCommand == REQ_TYPE.MonitorLayoutEventClear)
                     {
                         if ((SUB_REQ_TYPE)HeaderPacket.nSubCommand == SUB_REQ_TYPE.MonitorImageUpdate)
                         {
@@ -641,7 +641,7 @@ namespace DllVmgCtrlMan
                     }
 
                     // 셀 화면 명령
-                    else if ((REQ_TYPE)HeaderPacket.nCommand == REQ_TYPE.ChangeCamera)
+                    else if ((REQ_TYPE)HeaderPacket.nCommand == REQ_TYPE.ChangeCamera || (REQ_TYPE)HeaderPacket.nCommand == REQ_TYPE.TileEventClear)
                     {
                         if ((SUB_REQ_TYPE)HeaderPacket.nSubCommand == SUB_REQ_TYPE.TileSnap)
                         {
@@ -809,6 +809,7 @@ namespace DllVmgCtrlMan
                         Debug.WriteLine(strLog);
 
                         Marshal.FreeHGlobal(pInfoPacket);
+                        Fire_OnResponse(ReqObj);
                     }
                     else if ((REQ_TYPE)HeaderPacket.nCommand == REQ_TYPE.SnapSvm)
                     {
