@@ -88,7 +88,7 @@ namespace VmgGateway
                     new Thread(delegate () { Serve(client, bSsl); }) { IsBackground = true }.Start();
                 }
             }
-            catch (SocketException)
+            catch (Exception)
             {
                 // Stop()
             }
