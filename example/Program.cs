@@ -1,7 +1,8 @@
 // The example host: does the host's part of the video-wall control system and no more. It
 // attaches to VmgCtrlMan, logs in with one gateway, a video wall and a decoder server under it,
-// sends two wall requests once the login reply has come, and logs out.
-//   dotnet run --project example -- address port
+// sends two wall requests once the login reply has come, and logs out. With "stay" it stays logged
+// in and sets the wall mode again at each Enter, until q or the end of input.
+//   dotnet run --project example -- address port [stay]
 using System;
 using System.Threading;
 using CommonLib;
@@ -77,19 +78,9 @@ namespace Example
                 return 1;
             }
 
-            RequestObj wallMode = new RequestObj(REQ_TYPE.VMG_SET_WALL_MODE);
-            wallMode.m_nSubCommand = SUB_REQ_TYPE.VMG_SET_WALL_MODE_WALL;
-            wallMode.m_nSeqID = 2;
-            WallInfo wallInfo = new WallInfo();
-            wallInfo.m_WallUuid = wall.Uuid;
-            wallInfo.m_nWallMode = 2;
-            wallMode.m_lstData.Add(wallInfo);
-            man.Request(ref wallMode);
-            input.m_hResponse.WaitOne(5000);
-
             RequestObj play = new RequestObj(REQ_TYPE.VMG_SET_MON_PLAY);
             play.m_nSubCommand = SUB_REQ_TYPE.TileSnap;
-            play.m_nSeqID = 3;
+            play.m_nSeqID = 2;
             VmgCameraItem camera = new VmgCameraItem();
             camera.m_WallUuid = wall.Uuid;
             camera.m_CameraItem.m_CameraUuid = Guid.NewGuid();
@@ -97,12 +88,40 @@ namespace Example
             man.Request(ref play);
             input.m_hResponse.WaitOne(5000);
 
+            uint nSeqID = 3;
+            SetWallMode(man, input, wall, nSeqID++);
+
+            // stay: 로그인 상태로 남아, Enter마다 월모드 요청을 다시 보냄
+            if (args.Length > 2 && args[2] == "stay")
+            {
+                Console.WriteLine("[Host] logged in: Enter sets the wall mode again, q logs out");
+                string strLine;
+                while ((strLine = Console.ReadLine()) != null && strLine != "q")
+                    SetWallMode(man, input, wall, nSeqID++);
+            }
+
             RequestObj logout = new RequestObj(REQ_TYPE.ADD_OBJECT);
             logout.m_nSubCommand = SUB_REQ_TYPE.SYSTEM_LOGIN_OUTGOING;
-            logout.m_nSeqID = 4;
+            logout.m_nSeqID = nSeqID;
             man.Request(ref logout);
             man.StopService();
             return 0;
+        }
+
+        static void SetWallMode(VmgCtrlMan man, HostInput input, VideoWall wall, uint nSeqID)
+        {
+            RequestObj wallMode = new RequestObj(REQ_TYPE.VMG_SET_WALL_MODE);
+            wallMode.m_nSubCommand = SUB_REQ_TYPE.VMG_SET_WALL_MODE_WALL;
+            wallMode.m_nSeqID = nSeqID;
+            WallInfo wallInfo = new WallInfo();
+            wallInfo.m_WallUuid = wall.Uuid;
+            wallInfo.m_nWallMode = 2;
+            wallMode.m_lstData.Add(wallInfo);
+            int nResult = man.Request(ref wallMode);
+            if (nResult != Result.OK)
+                Console.WriteLine("[Host] wall mode request seq={0} not sent: {1}", nSeqID, nResult);
+            else
+                input.m_hResponse.WaitOne(5000);
         }
     }
 }
