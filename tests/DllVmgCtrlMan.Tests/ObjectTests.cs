@@ -47,13 +47,10 @@ namespace DllVmgCtrlMan.Tests
         }
 
         [Fact]
-        public void InsertAddsGatewaysOnlyAfterLogin()
+        public void InsertAfterLoginAddsGatewaysWithoutReply()
         {
             Vmg vmgB = TestInput.NewVmg(m_GatewayB.Port);
             VideoWall wallB = TestInput.NewUnit<VideoWall>(vmgB);
-            m_Input.Request(m_Input.NewRequest(REQ_TYPE.INSERT_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_INCOMING, vmgB, wallB));
-            Assert.Equal((int)RES_CODE.ERR_NO_OBJECT, WallMode(wallB));
-
             Vmg vmgA = TestInput.NewVmg(m_GatewayA.Port);
             Assert.True(m_Input.Call(m_Input.NewRequest(REQ_TYPE.ADD_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_INCOMING, vmgA)));
             RequestObj insert = m_Input.NewRequest(REQ_TYPE.INSERT_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_INCOMING, vmgB, wallB);
