@@ -78,9 +78,12 @@ namespace Example
                 return 1;
             }
 
+            // 월모드 알림은 다음 요청의 응답보다 먼저 옴
+            SetWallMode(man, input, wall, 2);
+
             RequestObj play = new RequestObj(REQ_TYPE.VMG_SET_MON_PLAY);
             play.m_nSubCommand = SUB_REQ_TYPE.TileSnap;
-            play.m_nSeqID = 2;
+            play.m_nSeqID = 3;
             VmgCameraItem camera = new VmgCameraItem();
             camera.m_WallUuid = wall.Uuid;
             camera.m_CameraItem.m_CameraUuid = Guid.NewGuid();
@@ -88,9 +91,7 @@ namespace Example
             man.Request(ref play);
             input.m_hResponse.WaitOne(5000);
 
-            uint nSeqID = 3;
-            SetWallMode(man, input, wall, nSeqID++);
-
+            uint nSeqID = 4;
             // stay: 로그인 상태로 남아, Enter마다 월모드 요청을 다시 보냄
             if (args.Length > 2 && args[2] == "stay")
             {
