@@ -108,7 +108,7 @@ namespace NetworkLib
 
         public bool IsAuthenticated
         {
-            get { Connection conn = m_Conn; return IsConnected && conn.m_Stream is SslStream && ((SslStream)conn.m_Stream).IsAuthenticated; }
+            get { Connection conn = m_Conn; return conn != null && conn.m_bConnected && conn.m_Stream is SslStream && ((SslStream)conn.m_Stream).IsAuthenticated; }
         }
 
         public TcpClient Client
