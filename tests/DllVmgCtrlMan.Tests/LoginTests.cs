@@ -1,5 +1,3 @@
-using System;
-using System.Reflection;
 using CommonLib;
 using CommonLib.Channels;
 using CommonLib.SVM;
@@ -9,26 +7,15 @@ namespace DllVmgCtrlMan.Tests
 {
     public class LoginTests
     {
-        internal static VmgSession SessionOf(TestInput input, Vmg vmg)
-        {
-            object center = typeof(VmgCtrlMan).GetField("m_SessCenter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(input.m_Man);
-            return (VmgSession)((SessionCenter)center).GetSession(vmg.Uuid);
-        }
-
         [Fact]
         public void LoginRepliesOnceTheGatewayHasLoggedIn()
         {
-            VmgGateway.VmgGateway gateway = new VmgGateway.VmgGateway(0, -1);
-            gateway.Start();
-            TestInput input = TestInput.Attach();
-            Vmg vmg = TestInput.NewVmg(gateway.Port);
-
-            RequestObj login = input.NewRequest(REQ_TYPE.ADD_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_INCOMING, vmg, TestInput.NewUnit<VideoWall>(vmg), TestInput.NewUnit<DecoderServer>(vmg));
-            Assert.True(input.Call(login));
-            Assert.Equal(RES_CODE.OK, login.m_nResCode);
-            Assert.True(SessionOf(input, vmg).IsConnected);
-            Assert.Equal(gateway.Port, SessionOf(input, vmg).GetConnectPort());
-            gateway.Stop();
+            using (LoggedInHost host = new LoggedInHost())
+            {
+                VmgSession session = host.m_Input.Session(host.m_Vmg);
+                Assert.True(session.IsConnected);
+                Assert.Equal(host.m_Gateway.Port, session.GetConnectPort());
+            }
         }
 
         [Fact]
@@ -41,7 +28,7 @@ namespace DllVmgCtrlMan.Tests
 
             RequestObj login = input.NewRequest(REQ_TYPE.ADD_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_INCOMING, vmg);
             Assert.True(input.Call(login));
-            VmgSession session = SessionOf(input, vmg);
+            VmgSession session = input.Session(vmg);
             Assert.True(session.IsAuthenticated);
             Assert.Equal(gateway.SslPort, session.GetConnectPort());
             gateway.Stop();
@@ -50,30 +37,29 @@ namespace DllVmgCtrlMan.Tests
         [Fact]
         public void LogoutClosesSessionsClearsDataAndIgnoresInsertsUntilNextLogin()
         {
-            VmgGateway.VmgGateway gateway = new VmgGateway.VmgGateway(0, -1);
-            gateway.Start();
-            TestInput input = TestInput.Attach();
-            Vmg vmg = TestInput.NewVmg(gateway.Port);
-            VideoWall wall = TestInput.NewUnit<VideoWall>(vmg);
-            Assert.True(input.Call(input.NewRequest(REQ_TYPE.ADD_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_INCOMING, vmg, wall)));
-            VmgSession session = SessionOf(input, vmg);
+            using (LoggedInHost host = new LoggedInHost())
+            {
+                TestInput input = host.m_Input;
+                Vmg vmg = host.m_Vmg;
+                VideoWall wall = host.m_Wall;
+                VmgSession session = input.Session(vmg);
 
-            RequestObj logout = input.NewRequest(REQ_TYPE.ADD_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_OUTGOING);
-            input.Request(logout);
-            Assert.True(input.Replied(logout));
-            Assert.False(session.IsConnected);
+                RequestObj logout = input.NewRequest(REQ_TYPE.ADD_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_OUTGOING);
+                input.Request(logout);
+                Assert.True(input.Replied(logout));
+                Assert.False(session.IsConnected);
 
-            WallInfo info = new WallInfo();
-            info.m_WallUuid = wall.Uuid;
-            RequestObj mode = input.NewRequest(REQ_TYPE.VMG_SET_WALL_MODE, SUB_REQ_TYPE.VMG_SET_WALL_MODE_WALL, info);
-            Assert.Equal((int)RES_CODE.ERR_NO_OBJECT, input.Request(mode));
-            Assert.Equal(RES_CODE.ERR_NO_OBJECT, mode.m_nResCode);
+                WallInfo info = new WallInfo();
+                info.m_WallUuid = wall.Uuid;
+                RequestObj mode = input.NewRequest(REQ_TYPE.VMG_SET_WALL_MODE, SUB_REQ_TYPE.VMG_SET_WALL_MODE_WALL, info);
+                Assert.Equal((int)RES_CODE.ERR_NO_OBJECT, input.Request(mode));
+                Assert.Equal(RES_CODE.ERR_NO_OBJECT, mode.m_nResCode);
 
-            Assert.Equal(Result.OK, input.Request(input.NewRequest(REQ_TYPE.INSERT_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_INCOMING, vmg, wall)));
-            Assert.Null(SessionOf(input, vmg));
-            mode = input.NewRequest(REQ_TYPE.VMG_SET_WALL_MODE, SUB_REQ_TYPE.VMG_SET_WALL_MODE_WALL, info);
-            Assert.Equal((int)RES_CODE.ERR_NO_OBJECT, input.Request(mode));
-            gateway.Stop();
+                Assert.Equal(Result.OK, input.Request(input.NewRequest(REQ_TYPE.INSERT_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_INCOMING, vmg, wall)));
+                Assert.Null(input.Session(vmg));
+                mode = input.NewRequest(REQ_TYPE.VMG_SET_WALL_MODE, SUB_REQ_TYPE.VMG_SET_WALL_MODE_WALL, info);
+                Assert.Equal((int)RES_CODE.ERR_NO_OBJECT, input.Request(mode));
+            }
         }
     }
 }

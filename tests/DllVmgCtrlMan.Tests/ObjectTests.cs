@@ -42,7 +42,7 @@ namespace DllVmgCtrlMan.Tests
 
         void WaitConnected(Vmg vmg)
         {
-            for (int i = 0; i < 100 && !(LoginTests.SessionOf(m_Input, vmg) != null && LoginTests.SessionOf(m_Input, vmg).IsConnected); i++)
+            for (int i = 0; i < 100 && !(m_Input.Session(vmg) is VmgSession session && session.IsConnected); i++)
                 Thread.Sleep(50);
         }
 
@@ -73,7 +73,7 @@ namespace DllVmgCtrlMan.Tests
             WaitConnected(vmgB);
 
             m_Input.Request(m_Input.NewRequest(REQ_TYPE.DELETE_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_INCOMING, vmgA, wallB2, new BaseConfig()));
-            Assert.Null(LoginTests.SessionOf(m_Input, vmgA));
+            Assert.Null(m_Input.Session(vmgA));
             Assert.Equal((int)RES_CODE.ERR_NO_OBJECT, WallMode(wallA));
             Assert.Equal((int)RES_CODE.ERR_NO_OBJECT, WallMode(wallB2));
             Assert.Equal(0, WallMode(wallB));
@@ -91,7 +91,7 @@ namespace DllVmgCtrlMan.Tests
             m_GatewayA.Stop();
             WaitConnected(vmg);
             Assert.Equal(0, WallMode(wall));
-            Assert.Equal(m_GatewayB.Port, LoginTests.SessionOf(m_Input, vmg).nPort);
+            Assert.Equal(m_GatewayB.Port, m_Input.Session(vmg).nPort);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
 using CommonLib;
 using CommonLib.Channels;
@@ -98,6 +99,15 @@ namespace DllVmgCtrlMan.Tests
                 }
             }
             return true;
+        }
+
+        /// <summary>
+        /// The manager's session to this gateway, null where it has none.
+        /// </summary>
+        internal VmgSession Session(Vmg vmg)
+        {
+            object center = typeof(VmgCtrlMan).GetField("m_SessCenter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_Man);
+            return (VmgSession)((SessionCenter)center).GetSession(vmg.Uuid);
         }
 
         public static Vmg NewVmg(int nPort)

@@ -25,7 +25,9 @@ namespace DllVmgCtrlMan.Tests
             m_Vmg = TestInput.NewVmg(m_Gateway.Port);
             m_Wall = TestInput.NewUnit<VideoWall>(m_Vmg);
             m_Decoder = TestInput.NewUnit<DecoderServer>(m_Vmg);
-            Assert.True(m_Input.Call(m_Input.NewRequest(REQ_TYPE.ADD_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_INCOMING, m_Vmg, m_Wall, m_Decoder)));
+            RequestObj login = m_Input.NewRequest(REQ_TYPE.ADD_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_INCOMING, m_Vmg, m_Wall, m_Decoder);
+            Assert.True(m_Input.Call(login));
+            Assert.Equal(RES_CODE.OK, login.m_nResCode);
         }
 
         /// <summary>
