@@ -73,6 +73,7 @@ namespace NetworkLib
             public Stream m_Stream = null;
             public bool m_bConnected = false;
             public bool m_bClosed = false;
+            public bool m_bQuiet = false;
 
             public void Close()
             {
@@ -122,7 +123,9 @@ namespace NetworkLib
         }
 
         /// <summary>
-        /// Connects in plain TCP. Returns at once; OnConnected tells the result.
+        /// Connects in plain TCP. Returns at once; OnConnected tells the result. A connection that
+        /// a new Connect or ConnectSSL supersedes ends as a dropped one does: OnDisConnected when
+        /// it was up, else OnConnected with an error.
         /// </summary>
         public int Connect(string strAddress, int nPort, object state)
         {
@@ -153,14 +156,18 @@ namespace NetworkLib
         }
 
         /// <summary>
-        /// Closes the connection without calling OnDisConnected, and without waiting for its
-        /// receive loop.
+        /// Closes the connection without calling OnDisConnected or OnConnected, and without
+        /// waiting for its receive loop.
         /// </summary>
         public void Close()
         {
             lock (m_ConnLock)
             {
-                if (m_Conn != null) m_Conn.Close();
+                if (m_Conn != null)
+                {
+                    m_Conn.m_bQuiet = true;
+                    m_Conn.Close();
+                }
                 m_Conn = null;
             }
         }
@@ -201,6 +208,7 @@ namespace NetworkLib
             Connection conn = new Connection();
             lock (m_ConnLock)
             {
+                // 밀려난 연결은 끊어진 연결처럼 알림
                 if (m_Conn != null) m_Conn.Close();
                 m_Conn = conn;
                 m_strAddress = strAddress;
@@ -230,16 +238,20 @@ namespace NetworkLib
 
                 lock (m_ConnLock)
                 {
-                    if (conn.m_bClosed) return;
+                    if (conn.m_bClosed) throw new SocketException((int)SocketError.OperationAborted);
                     conn.m_Stream = stream;
                     conn.m_bConnected = true;
                 }
             }
             catch (Exception e)
             {
-                if (conn.m_bClosed) return;
-                conn.Close();
-                OnConnected(e is SocketException ? (int)((SocketException)e).SocketErrorCode : -1, state);
+                bool bQuiet;
+                lock (m_ConnLock)
+                {
+                    bQuiet = conn.m_bQuiet;
+                    conn.Close();
+                }
+                if (!bQuiet) OnConnected(e is SocketException ? (int)((SocketException)e).SocketErrorCode : -1, state);
                 return;
             }
 
@@ -285,13 +297,13 @@ namespace NetworkLib
                 }
             }
 
-            bool bClosedByUs;
+            bool bQuiet;
             lock (m_ConnLock)
             {
-                bClosedByUs = conn.m_bClosed;
+                bQuiet = conn.m_bQuiet;
                 conn.Close();
             }
-            if (!bClosedByUs) OnDisConnected();
+            if (!bQuiet) OnDisConnected();
         }
 
         protected abstract bool IsDoneRecvPacket(RecvPacket packet);

@@ -92,6 +92,15 @@ namespace DllVmgCtrlMan.Tests
             WaitConnected(vmg);
             Assert.Equal(0, WallMode(wall));
             Assert.Equal(m_GatewayB.Port, m_Input.Session(vmg).nPort);
+
+            int nPort = m_GatewayB.Port;
+            m_GatewayB.Stop();
+            for (int i = 0; i < 100 && m_Input.Session(vmg).IsConnected; i++)
+                Thread.Sleep(50);
+            m_GatewayB = new VmgGateway.VmgGateway(nPort, -1);
+            m_GatewayB.Start();
+            WaitConnected(vmg);
+            Assert.Equal(0, WallMode(wall));
         }
 
         [Fact]
