@@ -245,13 +245,7 @@ namespace NetworkLib
             }
             catch (Exception e)
             {
-                bool bQuiet;
-                lock (m_ConnLock)
-                {
-                    bQuiet = conn.m_bQuiet;
-                    conn.Close();
-                }
-                if (!bQuiet) OnConnected(e is SocketException ? (int)((SocketException)e).SocketErrorCode : -1, state);
+                if (EndConnection(conn)) OnConnected(e is SocketException ? (int)((SocketException)e).SocketErrorCode : -1, state);
                 return;
             }
 
@@ -297,13 +291,19 @@ namespace NetworkLib
                 }
             }
 
-            bool bQuiet;
+            if (EndConnection(conn)) OnDisConnected();
+        }
+
+        /// <summary>
+        /// Closes the connection at its end; true when it ended as a dropped one, not by Close().
+        /// </summary>
+        bool EndConnection(Connection conn)
+        {
             lock (m_ConnLock)
             {
-                bQuiet = conn.m_bQuiet;
                 conn.Close();
+                return !conn.m_bQuiet;
             }
-            if (!bQuiet) OnDisConnected();
         }
 
         protected abstract bool IsDoneRecvPacket(RecvPacket packet);
