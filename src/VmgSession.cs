@@ -95,6 +95,7 @@ namespace DllVmgCtrlMan
             if (strAddress.Length == 0 || strAddress == "0.0.0.0")
             {
                 LogManager.OutputDebugString(1, this, string.Format("[ERR] VmgSession.Connect() [IP:Port({0}:{1}), MgUID({2})] : Invalid IP Address", strAddress, nPort, m_Uuid));
+                m_hConnectEvent.Set();
                 return 1041;
             }
 
@@ -123,6 +124,7 @@ namespace DllVmgCtrlMan
             if (strAddress.Length == 0 || strAddress == "0.0.0.0")
             {
                 LogManager.OutputDebugString(1, this, string.Format("[ERR] VmgSession.ConnectSSL() [IP:Port({0}:{1}), MgUID({2})] : Invalid IP Address", strAddress, nPort, m_Uuid));
+                m_hConnectEvent.Set();
                 return 1041;
             }
 

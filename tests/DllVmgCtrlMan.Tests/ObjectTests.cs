@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 using CommonLib;
 using CommonLib.Channels;
 using CommonLib.Control;
@@ -99,6 +100,21 @@ namespace DllVmgCtrlMan.Tests
                 Thread.Sleep(50);
             m_GatewayB = new VmgGateway.VmgGateway(nPort, -1);
             m_GatewayB.Start();
+            WaitConnected(vmg);
+            Assert.Equal(0, WallMode(wall));
+        }
+
+        [Fact]
+        public void UpdateConnectsAGatewayAddedWithoutAnAddress()
+        {
+            Vmg vmg = TestInput.NewVmg(m_GatewayA.Port);
+            VideoWall wall = TestInput.NewUnit<VideoWall>(vmg);
+            vmg.NetInfo.SetAddress(ADDRESS_TYPE.REMOTE, "0.0.0.0", (ushort)m_GatewayA.Port);
+            m_Input.Request(m_Input.NewRequest(REQ_TYPE.ADD_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_INCOMING, vmg, wall));
+
+            vmg.NetInfo.SetAddress(ADDRESS_TYPE.REMOTE, "127.0.0.1", (ushort)m_GatewayA.Port);
+            RequestObj update = m_Input.NewRequest(REQ_TYPE.UPDATE_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_INCOMING, vmg);
+            Assert.True(Task.Run(() => m_Input.Request(update)).Wait(10000));
             WaitConnected(vmg);
             Assert.Equal(0, WallMode(wall));
         }
