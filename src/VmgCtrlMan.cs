@@ -519,6 +519,7 @@ namespace DllVmgCtrlMan
 
         int Req_AddObject(ref RequestObj ReqObj)
         {
+            bool bQueued = false;
             foreach (BaseObj obj in ReqObj.m_lstData)
             {
                 if (obj.GetType() == typeof(Vmg) || obj.GetType() == typeof(DecoderServer) || obj.GetType() == typeof(VideoWall))
@@ -536,11 +537,12 @@ namespace DllVmgCtrlMan
                     if (m_SessCenter.GetSession(vmg.Uuid) != null)
                         m_SessCenter.DeleteSession(vmg.Uuid);
 
-                    // Only ADD_OBJECT is queued. Its response is held back until login succeeds,
-                    // and INSERT_OBJECT gets no deferred reply.
-                    if (ReqObj.m_nCommand == REQ_TYPE.ADD_OBJECT)
+                    // Only ADD_OBJECT is queued, once for all its gateways. Its response is held
+                    // back until a gateway's login succeeds, and INSERT_OBJECT gets no deferred reply.
+                    if (ReqObj.m_nCommand == REQ_TYPE.ADD_OBJECT && !bQueued)
                     {
                         m_ReqQueueEx.PushRequest(ReqObj);
+                        bQueued = true;
                     }
 
                     m_SessCenter.AddSession(ReqObj, vmg);
