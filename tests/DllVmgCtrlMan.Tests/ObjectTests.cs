@@ -105,7 +105,7 @@ namespace DllVmgCtrlMan.Tests
         }
 
         [Fact]
-        public void UpdateConnectsAGatewayAddedWithoutAnAddress()
+        public async Task UpdateConnectsAGatewayAddedWithoutAnAddress()
         {
             Vmg vmg = TestInput.NewVmg(m_GatewayA.Port);
             VideoWall wall = TestInput.NewUnit<VideoWall>(vmg);
@@ -114,7 +114,7 @@ namespace DllVmgCtrlMan.Tests
 
             vmg.NetInfo.SetAddress(ADDRESS_TYPE.REMOTE, "127.0.0.1", (ushort)m_GatewayA.Port);
             RequestObj update = m_Input.NewRequest(REQ_TYPE.UPDATE_OBJECT, SUB_REQ_TYPE.SYSTEM_LOGIN_INCOMING, vmg);
-            Assert.True(Task.Run(() => m_Input.Request(update)).Wait(10000));
+            await Task.Run(() => m_Input.Request(update)).WaitAsync(TimeSpan.FromSeconds(10));
             WaitConnected(vmg);
             Assert.Equal(0, WallMode(wall));
         }
