@@ -74,7 +74,7 @@ namespace DllVmgCtrlMan
         /// </summary>
         public RequestObj PopRequest(UInt32 nSeqID, REQ_TYPE nCommand)
         {
-            UInt32 nCurTick = Win32API.GetTickCount(); ;
+            UInt32 nCurTick = Win32API.GetTickCount();
             lock (m_lstToken)
             {
                 for (int i = 0; i < m_lstToken.Count; i++)
@@ -162,7 +162,7 @@ namespace DllVmgCtrlMan
             // Reports the lost gateway by its uuid so the system layer can mark the interface as
             // down.
             EventObj NetEvtObj = new EventObj(EVENT_TYPE.CLIENTINTERFACE, SUB_EVENT_TYPE.CLINET_INTERFACE_DOWN);
-            NetEvtObj.m_Uuid = ((VmgSession)session).Uuid;
+            NetEvtObj.m_Uuid = session.Uuid;
             D_OnEvent(NetEvtObj);
         }
 
@@ -221,7 +221,7 @@ namespace DllVmgCtrlMan
                 for (int i = m_lstSession.Count - 1; i >= 0; i--)
                 {
                     BaseSession session = m_lstSession[i];
-                    if (session.GetType() == typeof(VmgSession) && ((VmgSession)session).Uuid == uuid)
+                    if (session.GetType() == typeof(VmgSession) && session.Uuid == uuid)
                     {
                         ((VmgSession)session).DisConnect(false);
                         session.Dispose();
@@ -254,7 +254,7 @@ namespace DllVmgCtrlMan
             {
                 foreach (BaseSession session in m_lstSession)
                 {
-                    if (session.GetType() == typeof(VmgSession) && ((VmgSession)session).Uuid == uuid)
+                    if (session.GetType() == typeof(VmgSession) && session.Uuid == uuid)
                         return session;
                 }
             }
@@ -270,7 +270,7 @@ namespace DllVmgCtrlMan
                 for (int i = 0; i < m_lstSession.Count; i++)
                 {
                     BaseSession session = m_lstSession[i];
-                    if (session.GetType() == typeof(VmgSession) && ((VmgSession)session).Uuid == uuid)
+                    if (session.GetType() == typeof(VmgSession) && session.Uuid == uuid)
                         lstSession.Add(session);
                 }
             }
@@ -572,7 +572,7 @@ namespace DllVmgCtrlMan
             {
                 session.DisConnect(false);
                 session.nProtocolType = PROTOCOL_TYPE.SSL;
-                session.nSSLPort = (int)LoginMedia.m_nSSLPort;
+                session.nSSLPort = LoginMedia.m_nSSLPort;
                 session.ConnectSSL(session.strAddress, LoginMedia.m_nSSLPort, LoginMedia.m_strHostName);
                 throw new Exception("SocketError.OperationAborted");
             }
@@ -600,7 +600,7 @@ namespace DllVmgCtrlMan
                 List<BaseSession> lstSession = m_SessCenter.GetSessionList(typeof(VmgSession));
                 foreach (BaseSession session in lstSession)
                 {
-                    m_SessCenter.DeleteSession(((VmgSession)session).Uuid);
+                    m_SessCenter.DeleteSession(session.Uuid);
                 }
 
                 m_DataCenter.Clear();
