@@ -408,8 +408,6 @@ namespace DllVmgCtrlMan
                                 ResInfoPacket.m_CamUuid.CopyTo(MonitorLayoutInfoEx.m_MonitorLayoutInfoEx.m_arrCamUUID, 0);
                                 MonitorLayoutInfoEx.m_MonitorLayoutInfoEx.m_nMonitorItemType = (MONITOR_ITEM_TYPE)ResInfoPacket.m_nMonitorItemType;
 
-                                string strlog = string.Format("[SvmsSessionProxy:OnReceived] nCommand = IMPORT_SVM, nSubCommand = IMPORT_MONITOR, m_WallUuid = {0}, m_WallLayoutUuid = {1}, m_nWMIndex = {2}, m_nMLID = {3}, m_nPattern = {4}"
-                                                                 , MonitorLayoutInfoEx.m_WallUuid, MonitorLayoutInfoEx.m_WallLayoutUuid, MonitorLayoutInfoEx.m_MonitorLayoutInfoEx.m_nMonitorIndex, MonitorLayoutInfoEx.m_MonitorLayoutInfoEx.m_nMonitorIndex, MonitorLayoutInfoEx.m_MonitorLayoutInfoEx.m_nMonitorIndex);
                             }
 
                             catch (System.NullReferenceException e)
@@ -440,8 +438,6 @@ namespace DllVmgCtrlMan
                                 WallInfo.m_WallLayoutUuid = ResInfoPacket.m_WallLayoutUuid;
                                 WallInfo.strWallPattern = string.Copy(ResInfoPacket.m_strWallPattern);
 
-                                string strlog = string.Format("[SvmsSessionProxy:OnReceived] nCommand = IMPORT_SVM, nSubCommand = IMPORT_MONITOR, m_WallUuid = {0}, m_WallLayoutUuid = {1}, m_strWallPattern = {2}"
-                                                        , WallInfo.m_WallUuid, WallInfo.m_WallLayoutUuid, WallInfo.strWallPattern);
                             }
 
                             catch (System.NullReferenceException e)
@@ -490,8 +486,6 @@ namespace DllVmgCtrlMan
                                     ++nMLCount;
                                 }
 
-                                string strlog = string.Format("[SvmsSessionProxy:OnReceived] nCommand = IMPORT_SVM, nSubCommand = IMPORT_MONITOR, m_WallUuid = {0}, m_WallLayoutUuid = {1}, m_strWallPattern = {2}, m_nMLCount = {3}"
-                                                        , WallInfo.m_WallUuid, WallInfo.m_WallLayoutUuid, WallInfo.strWallPattern, nMLCount);
                             }
                             catch (System.NullReferenceException e)
                             {
@@ -571,8 +565,6 @@ namespace DllVmgCtrlMan
 
                             ReqObj.m_lstData.Add(VmgMonitorLayoutInfo);
 
-                            string strlog = string.Format("[RES - SvmsSessionProxy:ShowMonitorLayout] nCommand = CHANGE_SWDEC_LAYOUT, nSubCommand = {0}, nWallUUID = {1}, nWallLayoutUUID = {2}, nWMIndex = {3}, nMLUUID = {4}", 
-                                                        ReqObj.m_nSubCommand, VmgMonitorLayoutInfo.m_WallUuid, VmgMonitorLayoutInfo.m_WallLayoutUuid, VmgMonitorLayoutInfo.m_MonitorLayoutInfo.m_nMonitorIndex, VmgMonitorLayoutInfo.m_MonitorLayoutInfo.m_nMonitorItemUUID);
 
                             Marshal.FreeHGlobal(pInfoPacket);
 
@@ -602,8 +594,6 @@ namespace DllVmgCtrlMan
 
                             ReqObj.m_lstData.Add(VmgMonitorLayoutInfoEx);
 
-                            string strlog = string.Format("[RES - SvmsSessionProxy:ShowMonitorLayout] nCommand = {0}, nSubCommand = {1}, nWallUUID = {2}, nWallLayoutUUID = {3}, nWMIndex = {4}, m_nMLID = {5}, m_nPattern = {6}, m_arrCamUID.GetLength(0) = {7}"
-                                                        , ReqObj.m_nCommand, ReqObj.m_nSubCommand, VmgMonitorLayoutInfoEx.m_WallUuid, VmgMonitorLayoutInfoEx.m_WallLayoutUuid, VmgMonitorLayoutInfoEx.m_MonitorLayoutInfoEx.m_nMonitorIndex, VmgMonitorLayoutInfoEx.m_MonitorLayoutInfoEx.m_nMonitorLayoutUUID, VmgMonitorLayoutInfoEx.m_MonitorLayoutInfoEx.m_nPattern, VmgMonitorLayoutInfoEx.m_MonitorLayoutInfoEx.m_arrCamUUID.GetLength(0));
 
                             Marshal.FreeHGlobal(pInfoPacket);
 
@@ -633,8 +623,6 @@ namespace DllVmgCtrlMan
 
                             ReqObj.m_lstData.Add(VmgPattern);
 
-                            string strlog = string.Format("[RES - SvmsSessionProxy:ChangePattern] nCommand = CHANGE_SWDEC_SPLIT, nWallUUID = {0}, nWallLayoutUUID = {1}, nWMIndex = {2}, nLayoutPattern = {3}"
-                                                            , VmgPattern.m_WallUuid, VmgPattern.m_WallLayoutUuid, VmgPattern.m_nWallMonitorIndex, VmgPattern.m_nLayoutPattern);
                             Marshal.FreeHGlobal(pInfoPacket);
 
                             Fire_OnResponse(ReqObj);
@@ -751,7 +739,7 @@ namespace DllVmgCtrlMan
                         Marshal.Copy(packet.Buffer, nHeaderSize, pInfoPacket, nInfoPacketSize);
                         SC_VMG_WALLMODE_PACKET ResInfoPacket = (SC_VMG_WALLMODE_PACKET)Marshal.PtrToStructure(pInfoPacket, typeof(SC_VMG_WALLMODE_PACKET));
 
-                        WallInfo WallInfo = WallInfo = (WallInfo)ReqObj.m_lstData[0];
+                        WallInfo WallInfo = (WallInfo)ReqObj.m_lstData[0];
                         WallInfo.m_WallUuid = ResInfoPacket.m_WallUuid;
                         WallInfo.m_nWallMode = ResInfoPacket.m_WallMode;
                         WallInfo.m_WallItemUuid = ResInfoPacket.m_WallItemUuid;
@@ -838,10 +826,6 @@ namespace DllVmgCtrlMan
                             VmgMonitorLayoutInfoEx.m_MonitorLayoutInfoEx.m_nMonitorItemType = (MONITOR_ITEM_TYPE)ResInfoPacket.m_nMonitorItemType;
 
 
-                            string str = string.Format("[SvmsSessionProxy:NotiEvent] Recv -- ShowMonitorLayout] nWallUID = {0}, nWallLayoutUID = {1}, nWMIndex = {2}, nMLID = {3}, nPattern = {4}, nEventUID = {5}, nMonitorItemType = {6}",
-                                   VmgMonitorLayoutInfoEx.m_WallUuid, VmgMonitorLayoutInfoEx.m_WallLayoutUuid,
-                                   VmgMonitorLayoutInfoEx.m_MonitorLayoutInfoEx.m_nMonitorIndex, VmgMonitorLayoutInfoEx.m_MonitorLayoutInfoEx.m_nMonitorLayoutUUID,
-                                   VmgMonitorLayoutInfoEx.m_MonitorLayoutInfoEx.m_nPattern, ResInfoPacket.m_nEventUID, VmgMonitorLayoutInfoEx.m_MonitorLayoutInfoEx.m_nMonitorItemType);
 
                             ReqObj.m_lstData.Add(VmgMonitorLayoutInfoEx);
 
@@ -866,13 +850,8 @@ namespace DllVmgCtrlMan
                             WallInfo.m_WallLayoutUuid = ResInfoPacket.m_WallLayoutUuid;
                             WallInfo.strWallPattern = string.Copy(ResInfoPacket.m_strWallPattern);
 
-                            string str = string.Format("[SvmsSessionProxy:NotiEvent] Recv -- ShowWallLayout] m_WallUuid = {0}, m_WallLayoutUuid = {1}, m_MonitorItemType = {2}",
-                                                        WallInfo.m_WallUuid, WallInfo.m_WallLayoutUuid, ResInfoPacket.m_nEventUID);
 
-                            string test = WallInfo.strWallPattern;
-                            string Test_ = string.Copy(test);
-
-                            bool bParse = VmgRequest.Parse_wallPattern(ref WallInfo, Test_);
+                            VmgRequest.Parse_wallPattern(ref WallInfo, string.Copy(WallInfo.strWallPattern));
 
 
                             ReqObj.m_lstData.Add(WallInfo);
@@ -1086,7 +1065,6 @@ namespace DllVmgCtrlMan
                     // 타 장치, 서버와의 연결을 위한 명령
                     case REQ_TYPE.WebsvrLogIn:
                         {
-                            int nHeaderSize = Marshal.SizeOf(typeof(SC_HEADER_PACKET));
                             SC_HEADER_PACKET HeaderPacket = new SC_HEADER_PACKET();
                             HeaderPacket.SetHeader(ReqObj.m_nSessID, CS_PACKET_TYPE.REQUEST, ReqObj, Marshal.SizeOf(typeof(SC_SVM_LOGIN_PACKET)));
 
@@ -1102,7 +1080,6 @@ namespace DllVmgCtrlMan
                     case REQ_TYPE.ImportSvm:
                         {
 
-                            int nHeaderSize = Marshal.SizeOf(typeof(SC_HEADER_PACKET));
                             SC_HEADER_PACKET HeaderPacket = new SC_HEADER_PACKET();
                             switch(ReqObj.m_nSubCommand)
                             {
@@ -1169,7 +1146,6 @@ namespace DllVmgCtrlMan
                             {
                                 case SUB_REQ_TYPE.MonitorLayoutUpdateEx:
                                     {
-                                        int nHeaderSize = Marshal.SizeOf(typeof(SC_HEADER_PACKET));
                                         SC_HEADER_PACKET HeaderPacket = new SC_HEADER_PACKET();
                                         HeaderPacket.SetHeader(ReqObj.m_nSessID, CS_PACKET_TYPE.REQUEST, ReqObj, Marshal.SizeOf(typeof(SC_VMG_WALLLAYOUT_EX_PACKET)));
 
@@ -1187,7 +1163,6 @@ namespace DllVmgCtrlMan
 
                                 case SUB_REQ_TYPE.MonitorLayoutUpdateEx2:
                                     {
-                                        int nHeaderSize = Marshal.SizeOf(typeof(SC_HEADER_PACKET));
                                         SC_HEADER_PACKET HeaderPacket = new SC_HEADER_PACKET();
                                         HeaderPacket.SetHeader(ReqObj.m_nSessID, CS_PACKET_TYPE.REQUEST, ReqObj, Marshal.SizeOf(typeof(SC_VMG_WALLLAYOUT_EX2_PACKET)));
 
@@ -1227,7 +1202,6 @@ namespace DllVmgCtrlMan
                                 case SUB_REQ_TYPE.WallInfo:
                                 default:
                                     {
-                                        int nHeaderSize = Marshal.SizeOf(typeof(SC_HEADER_PACKET));
                                         SC_HEADER_PACKET HeaderPacket = new SC_HEADER_PACKET();
                                         HeaderPacket.SetHeader(ReqObj.m_nSessID, CS_PACKET_TYPE.REQUEST, ReqObj, Marshal.SizeOf(typeof(SC_VMG_WALLLAYOUT_PACKET)));
 
@@ -1252,7 +1226,6 @@ namespace DllVmgCtrlMan
                                 case SUB_REQ_TYPE.MonitorEventClear:
                                 case SUB_REQ_TYPE.MonitorImageUpdate:
                                     {
-                                        int nHeaderSize = Marshal.SizeOf(typeof(SC_HEADER_PACKET));
                                         SC_HEADER_PACKET HeaderPacket = new SC_HEADER_PACKET();
                                         HeaderPacket.SetHeader(ReqObj.m_nSessID, CS_PACKET_TYPE.REQUEST, ReqObj, Marshal.SizeOf(typeof(SC_VMG_MONITORLAYOUT_PACKET)));
 
@@ -1286,7 +1259,6 @@ namespace DllVmgCtrlMan
 
                                 case SUB_REQ_TYPE.MonitorLayoutUpdate:
                                     {
-                                        int nHeaderSize = Marshal.SizeOf(typeof(SC_HEADER_PACKET));
                                         SC_HEADER_PACKET HeaderPacket = new SC_HEADER_PACKET();
                                         HeaderPacket.SetHeader(ReqObj.m_nSessID, CS_PACKET_TYPE.REQUEST, ReqObj, Marshal.SizeOf(typeof(SC_VMG_MONITORLAYOUT_EX_PACKET)));
 
@@ -1314,7 +1286,6 @@ namespace DllVmgCtrlMan
 
                                 case SUB_REQ_TYPE.ChangePattern:
                                     {
-                                        int nHeaderSize = Marshal.SizeOf(typeof(SC_HEADER_PACKET));
                                         SC_HEADER_PACKET HeaderPacket = new SC_HEADER_PACKET();
                                         HeaderPacket.SetHeader(ReqObj.m_nSessID, CS_PACKET_TYPE.REQUEST, ReqObj, Marshal.SizeOf(typeof(SC_SET_PATTERN_PACKET)));
 
@@ -1342,7 +1313,6 @@ namespace DllVmgCtrlMan
                     case REQ_TYPE.TileEventClear:
                         {
 
-                            int nHeaderSize = Marshal.SizeOf(typeof(SC_HEADER_PACKET));
                             SC_HEADER_PACKET HeaderPacket = new SC_HEADER_PACKET();
                             HeaderPacket.SetHeader(ReqObj.m_nSessID, CS_PACKET_TYPE.REQUEST, ReqObj, Marshal.SizeOf(typeof(SC_SHOW_CAMERA_PACKET)));
 
@@ -1357,21 +1327,6 @@ namespace DllVmgCtrlMan
                             BodyData.m_CameraUuid = ((VmgCameraItem)ReqObj.m_lstData[0]).m_CameraItem.m_CameraUuid;
 
 
-                            if (ReqObj.m_nCommand == REQ_TYPE.ChangeCamera)
-                            {
-                                string str = string.Format("[SvmsSessionProxy:Request] nCommand = SVM_CHANGE_CAMERA, nSubCommand = {0}, m_nWallUID = {1}, m_nWallLayoutUID = {2}, m_nWMIndex = {3}, m_nMonitorLayoutUID = {4}, m_nTileIndex = {5}, m_nDeviceUID = {6}, m_nCameraUID = {7}"
-                                                            , ReqObj.m_nSubCommand, BodyData.m_WallUuid, BodyData.m_WallLayoutUuid,
-                                                            BodyData.m_nWMIndex, BodyData.m_MonitorLayoutUuid, BodyData.m_nTileIndex, BodyData.m_DeviceUuid, BodyData.m_CameraUuid);
-                            }
-
-                            // 타일 이벤트 클리어
-                            else if (ReqObj.m_nCommand == REQ_TYPE.TileEventClear)
-                            {
-                                string str = string.Format("[SvmsSessionProxy:Request] nCommand = SVM_TILE_EVENT_CLEAR, nSubCommand = {0}, m_nWallUID = {1}, m_nWallLayoutUID = {2}, m_nWMIndex = {3}, m_nMonitorLayoutUID = {4}, m_nTileIndex = {5}, m_nDeviceUID = {6}, m_nCameraUID = {7}"
-                                                            , ReqObj.m_nSubCommand, BodyData.m_WallUuid, BodyData.m_WallLayoutUuid,
-                                                            BodyData.m_nWMIndex, BodyData.m_MonitorLayoutUuid, BodyData.m_nTileIndex, BodyData.m_DeviceUuid, BodyData.m_CameraUuid);
-                            }
-
                             abtDataBuffer = SC_HEADER_PACKET.Binary_StructuresToBytes(HeaderPacket, BodyData);
 
                             
@@ -1382,7 +1337,6 @@ namespace DllVmgCtrlMan
                     case REQ_TYPE.ChangePlayback:
                         {
 
-                            int nHeaderSize = Marshal.SizeOf(typeof(SC_HEADER_PACKET));
                             SC_HEADER_PACKET HeaderPacket = new SC_HEADER_PACKET();
                             HeaderPacket.SetHeader(ReqObj.m_nSessID, CS_PACKET_TYPE.REQUEST, ReqObj, Marshal.SizeOf(typeof(SC_PLAYBACK_CAMERA_PACKET)));
 
@@ -1402,7 +1356,6 @@ namespace DllVmgCtrlMan
                         } break;
                     case REQ_TYPE.ChangeWallMode:
                         {
-                            int nHeaderSize = Marshal.SizeOf(typeof(SC_HEADER_PACKET));
                             SC_HEADER_PACKET HeaderPacket = new SC_HEADER_PACKET();
                             HeaderPacket.SetHeader(ReqObj.m_nSessID, CS_PACKET_TYPE.REQUEST, ReqObj, Marshal.SizeOf(typeof(SC_VMG_WALLMODE_PACKET)));
 
@@ -1418,7 +1371,6 @@ namespace DllVmgCtrlMan
                     
                     case REQ_TYPE.ChangeVmdOption:
                         {
-                            int nHeaderSize = Marshal.SizeOf(typeof(SC_HEADER_PACKET));
                             SC_HEADER_PACKET HeaderPacket = new SC_HEADER_PACKET();
                             HeaderPacket.SetHeader(ReqObj.m_nSessID, CS_PACKET_TYPE.REQUEST, ReqObj, Marshal.SizeOf(typeof(SC_VMD_OPTION_PACKET)));
 
@@ -1439,7 +1391,6 @@ namespace DllVmgCtrlMan
                         } break;
                     case REQ_TYPE.ShowOsd:
                         {
-                            int nHeaderSize = Marshal.SizeOf(typeof(SC_HEADER_PACKET));
                             SC_HEADER_PACKET HeaderPacket = new SC_HEADER_PACKET();
                             HeaderPacket.SetHeader(ReqObj.m_nSessID, CS_PACKET_TYPE.REQUEST, ReqObj, Marshal.SizeOf(typeof(SC_VMG_CONFIG_OSD_PACKET)));
 
@@ -1465,7 +1416,6 @@ namespace DllVmgCtrlMan
 
                     case REQ_TYPE.GetDeviceStatus:
                         {
-                            int nHeaderSize = Marshal.SizeOf(typeof(SC_HEADER_PACKET));
                             SC_HEADER_PACKET HeaderPacket = new SC_HEADER_PACKET();
                             HeaderPacket.SetHeader(ReqObj.m_nSessID, CS_PACKET_TYPE.REQUEST, ReqObj, Marshal.SizeOf(typeof(SC_VMG_DEVICE_STATUS_PACKET)));
 
@@ -1483,7 +1433,6 @@ namespace DllVmgCtrlMan
                     
                     case REQ_TYPE.HeartbeatPolling:
                         {
-                            int nHeaderSize = Marshal.SizeOf(typeof(CS_HEADER_PACKET));
                             SC_HEADER_PACKET HeaderPacket = new SC_HEADER_PACKET();
                             HeaderPacket.SetHeader(0, CS_PACKET_TYPE.REQUEST, ReqObj, Marshal.SizeOf(typeof(CS_HEART_BEAT_PACKET)));
 

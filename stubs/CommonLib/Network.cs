@@ -81,22 +81,6 @@ namespace CommonLib.Network
         }
     }
 
-    /// <summary>
-    /// DllVmgCtrlMan takes only its size.
-    /// </summary>
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct CS_HEADER_PACKET
-    {
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
-        public byte[] delimeter;
-        public int nBodySize;
-        public CS_PACKET_TYPE nBodyType;
-        public uint nCommand;
-        public uint nSubCommand;
-        public uint nSeqID;
-        public uint nSessID;
-    }
-
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct CS_HEART_BEAT_PACKET
     {
