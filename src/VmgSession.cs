@@ -105,7 +105,7 @@ namespace DllVmgCtrlMan
             }
 
             LogManager.OutputDebugString(1, this, string.Format("[LOG] VmgSession.Connect() [IP:Port({0}:{1}), MgUID({2})]", strAddress, nPort, m_Uuid));
-            return base.Connect(strAddress, (int)nPort, null);
+            return base.Connect(strAddress, nPort, null);
 
         }
 
@@ -134,7 +134,7 @@ namespace DllVmgCtrlMan
             }
 
             LogManager.OutputDebugString(1, this, string.Format("[LOG] VmgSession.ConnectSSL() [IP:Port({0}:{1}), HostName({2}), MgUID({3})]", strAddress, nPort, strHostName, m_Uuid));
-            return base.ConnectSSL(strAddress, (int)nPort, strHostName, null);
+            return base.ConnectSSL(strAddress, nPort, strHostName, null);
         }
         
 
