@@ -141,7 +141,7 @@ namespace DllVmgCtrlMan
          /** 
          * @brief 서버와 연결을 해제
          */
-        public void DisConnect(bool bCheckDiconnected)
+        public void DisConnect(bool bCheckDisConnected)
         {
             if (m_bStart)
             {
@@ -152,7 +152,7 @@ namespace DllVmgCtrlMan
 
             base.Close();
 
-            if (bCheckDiconnected)
+            if (bCheckDisConnected)
             {
                 for (int i = 0; i++ < 100; )
                 {
