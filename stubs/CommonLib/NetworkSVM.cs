@@ -56,7 +56,6 @@ namespace CommonLib.NetworkSVM
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
         public Guid[] m_CamUuid;
         public uint m_nMonitorItemType;
-        public uint m_nEventUID;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
@@ -66,7 +65,6 @@ namespace CommonLib.NetworkSVM
         public Guid m_WallLayoutUuid;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
         public string m_strWallPattern;
-        public uint m_nEventUID;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
