@@ -471,8 +471,6 @@ namespace DllVmgCtrlMan
                                 WallInfo.m_WallLayoutUuid = ResInfoPacket.m_WallLayoutUuid;
                                 WallInfo.strWallPattern = string.Copy(ResInfoPacket.m_strWallPattern);
 
-                                uint nMLCount = 0;
-
                                 WallInfo.m_lstMonitorLayoutInfoEx = new List<MonitorLayoutInfoEx>();
 
                                 foreach(structMonitorLayoutInfoEx item in ResInfoPacket.m_listML)
@@ -482,8 +480,6 @@ namespace DllVmgCtrlMan
                                                 item.m_nWallLayoutUUID, item.m_nPattern, item.m_arrCamUUID, false);
 
                                     WallInfo.m_lstMonitorLayoutInfoEx.Add(MLInfo.Copy());
-
-                                    ++nMLCount;
                                 }
 
                             }
@@ -876,8 +872,6 @@ namespace DllVmgCtrlMan
                             WallInfo.m_WallLayoutUuid = ResInfoPacket.m_WallLayoutUuid;
                             WallInfo.strWallPattern = string.Copy(ResInfoPacket.m_strWallPattern);
 
-                            uint nMLCount = 0;
-
                             WallInfo.m_lstMonitorLayoutInfoEx = new List<MonitorLayoutInfoEx>();
 
                             foreach (structMonitorLayoutInfoEx item in ResInfoPacket.m_listML)
@@ -888,8 +882,6 @@ namespace DllVmgCtrlMan
                                   
 
                                 WallInfo.m_lstMonitorLayoutInfoEx.Add(MLInfo.Copy());
-
-                                ++nMLCount;
                             }
                             ReqObj.m_lstData.Add(WallInfo);
 
